@@ -9,33 +9,16 @@ using System.Management;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
-using DevExpress.Utils;
 using DevExpress.XtraEditors;
-using DevExpress.XtraTab;
-using DevExpress.XtraTab.ViewInfo;
-using HidLibrary;
-using DevExpress.Data.Linq;
-using DevExpress.XtraLayout;
 using DevExpress.XtraCharts;
-using static RENTERO.JB4Signing;
 using System.Linq;
-using static HidLibrary.HidDevice;
 using System.Runtime.InteropServices.ComTypes;
 using System.Net.NetworkInformation;
-using DevExpress.XtraBars;
-using System.Data.SQLite;
 using Microsoft.Win32;
-using FTD2XX_NET;
-using DevExpress.XtraGauges.Core.Base;
-using DevExpress.XtraGauges.Win.Gauges.Needle;
 using System.Net.Sockets;
 using System.Drawing.Design;
-using DevExpress.XtraGauges.Win.Gauges.CircularFull;
-using DevExpress.XtraGauges.Win.Gauges.Circular;
 using System.Xml.Serialization;
 using System.Linq;
-using DevExpress.XtraDataLayout;
-using DevExpress.XtraGauges.Core.Model;
 
 namespace RENTERO
 {
@@ -48,7 +31,15 @@ namespace RENTERO
 		/// </summary>
 		private void secondsToolStripMenuItem4_Click(object sender, EventArgs e)
         {
-			dataRANGE = 150;
+			set_zoom(150);
+		}
+
+		/// <summary>
+		/// Sets the chart window to range samples, for the Zoom menu items and keys.
+		/// </summary>
+		private void set_zoom(int range)
+		{
+			dataRANGE = range;
 
 			((XYDiagram)chartControl1.Diagram).AxisX.WholeRange.MinValue = 0;
 			((XYDiagram)chartControl1.Diagram).AxisX.WholeRange.MaxValue = dataRANGE;
@@ -108,11 +99,11 @@ namespace RENTERO
 				e85_bits.CopyTo(eba, 0);
 
 				//wmi settings
-				curBytes[1] = WordToBytes(Convert.ToInt32(Convert.ToDouble(n1minpsi.Text, CultureInfo.InvariantCulture)))[0];
-				// The minimum PSI may be typed with a decimal point. Convert.ToInt32 on a double
-				// rounds to the nearest integer, with halves going to even: 10.5 becomes 10 and
-				// 11.5 becomes 12.
-				curBytes[2] = WordToBytes(Convert.ToInt32(Convert.ToDouble(n1minpsi.Text, CultureInfo.InvariantCulture)))[1];
+				curBytes[1] = WordToBytes(Convert.ToInt32(Convert.ToDouble(n1minpsi.Text, CultureInfo.InvariantCulture) * scale_boost))[0];
+				// The minimum PSI goes out in the board's raw units, psi times the sensor factor,
+				// which is how parse_data reads "P" back. Convert.ToInt32 on a double rounds to the
+				// nearest integer, with halves going to even: 10.5 becomes 10 and 11.5 becomes 12.
+				curBytes[2] = WordToBytes(Convert.ToInt32(Convert.ToDouble(n1minpsi.Text, CultureInfo.InvariantCulture) * scale_boost))[1];
 				// Each setting takes two consecutive bytes, in the order WordToBytes returns them.
 				// A non-numeric field throws and jumps to the catch block.
 				curBytes[3] = WordToBytes(Convert.ToInt32(n1enabled.Text, CultureInfo.InvariantCulture))[0];

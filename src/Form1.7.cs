@@ -232,7 +232,7 @@ namespace RENTERO
 				}
 				else
 				{
-					Port1.ReadExisting();
+					Port1.DiscardInBuffer();
 				}
 
 				if (!send.Equals("")) SERout(send);
@@ -280,7 +280,7 @@ namespace RENTERO
 				}
 				else
 				{
-					Port1.ReadExisting();
+					Port1.DiscardInBuffer();
 				}
 				SERout(send);
 			}

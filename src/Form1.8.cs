@@ -6,10 +6,7 @@ using System.Management;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-using DevExpress.Utils;
 using DevExpress.XtraCharts;
-using DevExpress.XtraEditors.Repository;
-using static DevExpress.XtraEditors.XtraMessageBox;
 
 namespace RENTERO
 {

@@ -15,7 +15,6 @@ using Control = System.Windows.Forms.Control;
 
 using System.Threading;
 using Bluegiga;
-using GattEvents;
 
 namespace RENTERO
 {
