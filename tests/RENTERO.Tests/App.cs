@@ -19,7 +19,8 @@ namespace RENTERO.Tests
     /// </summary>
     public sealed class App : IDisposable
     {
-        private static int nextPort = 40;
+        // a new number each run, so a port saved by an earlier run is never taken for this one's
+        private static int nextPort = Process.GetCurrentProcess().Id % 30000 * 10;
         public readonly string Port = "COM" + nextPort++;
         public readonly List<string> Board = new List<string>();
         public Form1 Form;

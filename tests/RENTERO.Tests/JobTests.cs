@@ -146,18 +146,29 @@ namespace RENTERO.Tests
             }
         }
 
+        /// <summary>Logs every row (WOT ONLY off) for a while, then exports the log with F7.</summary>
+        public static void LogAndExport(App app, string file)
+        {
+            app.Menu("wOTONLYToolStripMenuItem");
+            app.Key("F1");
+            app.Until(() => app.Field<int>("dataPOS") > 20, "rows logged");
+            Export(app, file);
+        }
+
+        public static void Export(App app, string file)
+        {
+            app.Key("F7");
+            app.Answer("CSV Log Export", file);
+            app.Until(() => app.Title.EndsWith("Export Complete"), "export");
+        }
+
         [Fact]
         public void F7_exports_settings_and_one_row_per_sample()
         {
             using (var app = new App())
             {
                 string file = Temp("rentero_log.csv");
-                app.Menu("wOTONLYToolStripMenuItem");
-                app.Key("F1");
-                app.Until(() => app.Field<int>("dataPOS") > 20, "rows logged");
-                app.Key("F7");
-                app.Answer("CSV Log Export", file);
-                app.Until(() => app.Title.EndsWith("Export Complete"), "export");
+                LogAndExport(app, file);
                 string[] lines = File.ReadAllLines(file);
                 Assert.StartsWith("5/250//1,", lines[1]);
                 Assert.StartsWith("22.0,", lines[3]);
@@ -215,22 +226,26 @@ namespace RENTERO.Tests
             app.Until(() => app.Title.EndsWith("Connected"), "connected again");
         }
 
+        /// <summary>Types the fields, saves them with the button, clears them and reads them back from the board.</summary>
+        public static void SaveAndReadBack(App app, string button, string frame, params string[] fields)
+        {
+            for (int i = 0; i < fields.Length; i += 2)
+                app.Set(fields[i], fields[i + 1]);
+            app.Click(button);
+            app.Until(() => app.BoardSaid("saved " + frame + " frame"), frame + " frame stored");
+            for (int i = 0; i < fields.Length; i += 2)
+                app.Set(fields[i], "0");
+            Reconnect(app);
+            for (int i = 0; i < fields.Length; i += 2)
+                Assert.Equal(fields[i] + "=" + fields[i + 1], fields[i] + "=" + app.Text(fields[i]));
+        }
+
         [Fact]
         public void Save_settings_writes_the_R_frame_and_reads_back_equal()
         {
             using (var app = new App())
-            {
-                string[][] fields = { new[] { "rpm1500", "12.5" }, new[] { "m1boostlimit", "20.0" }, new[] { "feed_forward", "70" },
-                    new[] { "boost_limit_1st", "15.0" }, new[] { "fuel3000", "110" }, new[] { "cps7000", "60" }, new[] { "meth_safety", "7" } };
-                foreach (var f in fields)
-                    app.Set(f[0], f[1]);
-                app.Click("checkButton11");
-                app.Until(() => app.BoardSaid("saved R frame"), "R frame stored");
-                foreach (var f in fields)
-                    app.Set(f[0], "0");
-                Reconnect(app);
-                Assert.Equal(fields.Select(f => f[1]), fields.Select(f => app.Text(f[0])));
-            }
+                SaveAndReadBack(app, "checkButton11", "R", "rpm1500", "12.5", "m1boostlimit", "20.0", "feed_forward", "70",
+                    "boost_limit_1st", "15.0", "fuel3000", "110", "cps7000", "60", "meth_safety", "7");
         }
 
         [Fact]
@@ -238,17 +253,8 @@ namespace RENTERO.Tests
         {
             using (var app = new App())
             {
-                string[][] fields = { new[] { "n1minpsi", "6.0" }, new[] { "n1minrpm", "3500" }, new[] { "methrange", "40" }, new[] { "n1minadvance", "9" } };
-                foreach (var f in fields)
-                    app.Set(f[0], f[1]);
                 app.Ui(() => app.C<CheckBox>("e85_bit0").Checked = true);
-                app.Click("checkButton12");
-                app.Until(() => app.BoardSaid("saved T frame"), "T frame stored");
-                foreach (var f in fields)
-                    app.Set(f[0], "0");
-                app.Ui(() => app.C<CheckBox>("e85_bit0").Checked = false);
-                Reconnect(app);
-                Assert.Equal(fields.Select(f => f[1]), fields.Select(f => app.Text(f[0])));
+                SaveAndReadBack(app, "checkButton12", "T", "n1minpsi", "6.0", "n1minrpm", "3500", "methrange", "40", "n1minadvance", "9");
                 Assert.True(Checked(app, "e85_bit0"));
             }
         }
@@ -328,15 +334,17 @@ namespace RENTERO.Tests
         [Fact]
         public void Map_load_delay_is_saved_when_the_box_is_left()
         {
+            int delay;
             using (var app = new App(connect: false))
             {
+                delay = app.Field<int>("msDELAY") == 30 ? 31 : 30;
                 app.Ui(() => { app.C<TabControl>("tab1").SelectedIndex = 2; app.C("maploaddelay").Focus(); });
-                app.Set("maploaddelay", "30");
+                app.Set("maploaddelay", delay.ToString());
                 app.Key("Tab");
-                app.Until(() => app.Field<int>("msDELAY") == 30, "delay taken");
+                app.Until(() => app.Field<int>("msDELAY") == delay, "delay taken");
             }
             using (var app = new App(connect: false))
-                Assert.Equal("30", app.Text("maploaddelay"));
+                Assert.Equal(delay.ToString(), app.Text("maploaddelay"));
         }
 
         [Fact]
