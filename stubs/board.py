@@ -187,6 +187,7 @@ class Link:
                 self.send(b";")
             elif c == "U":
                 b.flash[:] = b"\xff" * 65536
+                b.firmware = False
                 self.send(b"\x55")
             elif c == "V":
                 b.block_addr = 2048 if b.pro else 1024
