@@ -53,6 +53,7 @@ namespace RENTERO.Tests
                 Application.Run(Form);
             });
             ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
             ui.Start();
             Assert.True(shown.WaitOne(60000), "window shown");
             if (connect)
@@ -113,17 +114,28 @@ namespace RENTERO.Tests
             Xdo("key " + key);
         }
 
-        /// <summary>Waits for a dialog window titled title, then types text (if any) and Return.</summary>
+        private static readonly string root = Xdo("search --maxdepth 0 --name \".*\"").Trim();
+
+        private static string[] Dialogs(string title) =>
+            Xdo("search --onlyvisible --maxdepth 1 --name \"^" + title + "$\"").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Where(w => w != root).ToArray();
+
+        /// <summary>Waits for a dialog window titled title, types text (if any) and Return until it closes.</summary>
         public void Answer(string title, string text = null)
         {
-            string id = "";
-            Until(() => (id = Xdo("search --name \"^" + title + "$\"").Trim()) != "", "dialog " + title);
-            id = id.Split('\n').Last();
+            string[] found = null;
+            Until(() => (found = Dialogs(title)).Length > 0, "dialog " + title);
+            string id = found.Last();
             Thread.Sleep(500);
             Xdo("windowfocus --sync " + id);
             if (text != null)
                 Xdo("type --delay 20 \"" + text + "\"");
-            Xdo("key Return");
+            for (int i = 0; i < 4 && Dialogs(title).Contains(id); i++)
+            {
+                Xdo("windowfocus --sync " + id);
+                Xdo("key Return");
+                Thread.Sleep(i * 1000 + 300);
+            }
+            Assert.DoesNotContain(id, Dialogs(title));
         }
 
         /// <summary>Reads a private field of the form, for the rules the jobs rest on.</summary>
@@ -162,11 +174,11 @@ namespace RENTERO.Tests
         {
             try
             {
-                if (!Form.IsDisposed)
-                    Form.Invoke((Action)(() => Form.Close()));
+                Form.BeginInvoke((Action)(() => Form.Close()));
             }
-            catch (ObjectDisposedException) { }
             catch (InvalidOperationException) { }
+            for (int i = 0; i < 100 && !Form.IsDisposed; i++)
+                Thread.Sleep(100);
             if (!board.HasExited)
                 board.Kill();
             board.WaitForExit();
