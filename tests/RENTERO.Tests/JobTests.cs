@@ -358,9 +358,7 @@ namespace RENTERO.Tests
                     Assert.Equal(us ? "Blocked in USA" : "Passive Delete", app.Text("e85_bit6"));
                     Assert.Equal(!us, app.Ui(() => app.C("e85_bit6").Enabled));
                     app.Ui(() => app.C<CheckBox>("e85_bit6").Checked = true);
-                    app.Click("checkButton12");
-                    app.Until(() => app.BoardSaid("saved T frame"), "T frame stored");
-                    Reconnect(app);
+                    SaveAndReadBack(app, "checkButton12", "T");
                     Assert.Equal(!us, Checked(app, "e85_bit6"));
                 }
             }
