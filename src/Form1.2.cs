@@ -108,7 +108,8 @@ namespace RENTERO
             if (Port1.IsOpen)
             {
                 status_update("Disconnected");
-                // Timers stop before the port closes so no tick reads from a closed port.
+                // Timers stop before the port closes; a tick already queued then finds t1 stopped
+                // and reads nothing from the closed port.
                 t1.Enabled = false;
                 t2.Enabled = false;
                 SERout("B");
@@ -130,6 +131,7 @@ namespace RENTERO
 
         private void timer1_Tick(object sender, System.EventArgs e)
         {
+            if (!t1.Enabled) return;
             try
             {
                 parse_data();           //get new data

@@ -73,6 +73,9 @@ namespace RENTERO.Tests
                 Assert.Equal("50", app.Text("cps7000"));
                 app.Menu("disconnectToolStripMenuItem1");
                 app.Until(() => app.Title.EndsWith("Disconnected"), "disconnected");
+                // a tick of t1 queued before the timer stopped comes after the port closed
+                app.Call("timer1_Tick", null, EventArgs.Empty);
+                Assert.EndsWith("Disconnected", app.Title);
             }
         }
 
