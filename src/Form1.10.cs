@@ -291,9 +291,9 @@ namespace RENTERO
                                 tempMS = Convert.ToDouble(tempUNIT, CultureInfo.InvariantCulture);
                                 // Timestamps are made never to decrease. A forward step adds the
                                 // raw difference. When the raw value is below mpSERIAL, exactly 1
-                                // is added. mpSERIAL then takes the accumulated value, not the raw
-                                // one, so the next raw value is compared against it. For example,
-                                // raw 100, 150, 20 give 100, 150, 151.
+                                // is added. mpSERIAL then takes the raw value, so the next raw
+                                // value is compared against it. For example, raw 100, 150, 20, 30
+                                // give 100, 150, 151, 161.
                                 if (tempMS < mpSERIAL)
                                 {
                                     mpCALC += 1;
@@ -302,7 +302,7 @@ namespace RENTERO
                                 {
                                     mpCALC += (tempMS - mpSERIAL);
                                 }
-                                mpSERIAL = mpCALC;
+                                mpSERIAL = tempMS;
                                 inDATA[dataPOS].timestamp = mpCALC;
 
                                 nextCOMMA = tempSTR.IndexOf(",", 0);

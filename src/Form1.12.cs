@@ -487,15 +487,15 @@ namespace RENTERO
     }
 
     /// <summary>
-    /// Builds a port name from every digit in the text, kept in their order, so "USB Serial
-    /// (COM12)" gives "COM12".
+    /// Builds a port name from the digits from the last "COM" in the text on, or from every digit
+    /// when there is none, kept in their order, so "CP2102 USB to UART (COM12)" gives "COM12".
     /// </summary>
     private string find_port(string lc_input)
     {
       string str = "COM";
       try
       {
-        for (int index = 0; index < lc_input.Length; ++index)
+        for (int index = Math.Max(0, lc_input.LastIndexOf("COM")); index < lc_input.Length; ++index)
         {
           if (char.IsDigit(lc_input[index]))
             str += lc_input[index].ToString();

@@ -98,6 +98,8 @@ namespace RENTERO
             }
             catch
             {
+                // A failure after the port opened closes it and stops the timers again.
+                goOffLine();
                 status_update("Failed port not found or busy: " + Port1.PortName);
                 return false; //port not opened properly
             }

@@ -92,10 +92,10 @@ namespace RENTERO
 
 
 
-                // The count of unprocessed bytes is only recomputed when the write index is ahead
-                // of the read index. After a wrap it keeps the running count from the read loop
-                // above. The "a" and "Z" length checks rely on this count.
-                if (byte_counter_end > byte_counter) intByteCounter2 = byte_counter_end - byte_counter;          // bytes still unprocessed by parser?
+                // The count of unprocessed bytes runs from the read index to the write index,
+                // across the wrap of the ring buffer. The "a" and "Z" length checks rely on this
+                // count.
+                intByteCounter2 = (byte_counter_end - byte_counter + buffer_size) % buffer_size;          // bytes still unprocessed by parser?
 
                 // Frames already in the buffer are decoded even when nothing new arrived, which
                 // finishes frames cut short by a previous early return.
@@ -123,7 +123,8 @@ namespace RENTERO
                         int map_size;
                         // A Pro map block carries 48 bytes after the letter and a standard one
                         // carries 36. The block is only skipped here. The fields are read later
-                        // from offsets of intByteCounter3, the letter's position.
+                        // from offsets of intByteCounter3, the letter's position, wrapped at
+                        // buffer_size.
                         map_size = JB4PRO_system ? 48 : 36;
                         if (intByteCounter2 < map_size)
                         {
@@ -133,10 +134,11 @@ namespace RENTERO
                         }
 
                         // Advances over the map block byte by byte so the read index wraps
-                        // correctly at buffer_size.
+                        // correctly at buffer_size and the unread count drops with it.
                         for (int it = 0; it < map_size; it++)
                         {
                             intByteCounter++;
+                            intByteCounter2--;
                             if (intByteCounter.Equals(buffer_size))
                             {
                                 intByteCounter = 0;
@@ -156,6 +158,7 @@ namespace RENTERO
                         for (int it = 0; it < 12; it++)
                         {
                             tempz[it] = byteIN[intByteCounter++];
+                            intByteCounter2--;
                             // Bytes 0 and 255 are turned into spaces so the ASCII string shows
                             // blanks in place of unset positions.
                             if ((tempz[it] == (byte)0) || (tempz[it] == (byte)255))
@@ -447,7 +450,7 @@ namespace RENTERO
                             // so that scale_boost is updated before the map values below are
                             // scaled. Because this changes the field, live boost values that
                             // follow also use the new factor.
-                            tmap_sensor.Text = (Convert.ToByte(byteIN[intByteCounter3 + 25])).ToString();
+                            tmap_sensor.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 25) % buffer_size])).ToString();
 
                             if (tmap_sensor.Text.Equals("1"))               // 7 LBS (for 1st gen RENTERO)
                             {
@@ -468,47 +471,47 @@ namespace RENTERO
 
                             // Pro boost cells are 16-bit, high byte first. For example, bytes 0x01
                             // and 0x2C give 300, which shows 30.0 with the default factor of 10.
-                            rpm1500.Text = Math.Round(Convert.ToDouble((byteIN[intByteCounter3 + 1] * 256) + byteIN[intByteCounter3 + 2], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm2000.Text = Math.Round(Convert.ToDouble((byteIN[intByteCounter3 + 3] * 256) + byteIN[intByteCounter3 + 4], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm2500.Text = Math.Round(Convert.ToDouble((byteIN[intByteCounter3 + 5] * 256) + byteIN[intByteCounter3 + 6], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm3000.Text = Math.Round(Convert.ToDouble((byteIN[intByteCounter3 + 7] * 256) + byteIN[intByteCounter3 + 8], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm3500.Text = Math.Round(Convert.ToDouble((byteIN[intByteCounter3 + 9] * 256) + byteIN[intByteCounter3 + 10], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm4000.Text = Math.Round(Convert.ToDouble((byteIN[intByteCounter3 + 11] * 256) + byteIN[intByteCounter3 + 12], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm4500.Text = Math.Round(Convert.ToDouble((byteIN[intByteCounter3 + 13] * 256) + byteIN[intByteCounter3 + 14], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm5000.Text = Math.Round(Convert.ToDouble((byteIN[intByteCounter3 + 15] * 256) + byteIN[intByteCounter3 + 16], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm5500.Text = Math.Round(Convert.ToDouble((byteIN[intByteCounter3 + 17] * 256) + byteIN[intByteCounter3 + 18], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm6000.Text = Math.Round(Convert.ToDouble((byteIN[intByteCounter3 + 19] * 256) + byteIN[intByteCounter3 + 20], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm6500.Text = Math.Round(Convert.ToDouble((byteIN[intByteCounter3 + 21] * 256) + byteIN[intByteCounter3 + 22], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm7000.Text = Math.Round(Convert.ToDouble((byteIN[intByteCounter3 + 23] * 256) + byteIN[intByteCounter3 + 24], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm1500.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 1) % buffer_size] * 256) + byteIN[(intByteCounter3 + 2) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm2000.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 3) % buffer_size] * 256) + byteIN[(intByteCounter3 + 4) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm2500.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 5) % buffer_size] * 256) + byteIN[(intByteCounter3 + 6) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm3000.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 7) % buffer_size] * 256) + byteIN[(intByteCounter3 + 8) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm3500.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 9) % buffer_size] * 256) + byteIN[(intByteCounter3 + 10) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm4000.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 11) % buffer_size] * 256) + byteIN[(intByteCounter3 + 12) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm4500.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 13) % buffer_size] * 256) + byteIN[(intByteCounter3 + 14) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm5000.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 15) % buffer_size] * 256) + byteIN[(intByteCounter3 + 16) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm5500.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 17) % buffer_size] * 256) + byteIN[(intByteCounter3 + 18) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm6000.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 19) % buffer_size] * 256) + byteIN[(intByteCounter3 + 20) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm6500.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 21) % buffer_size] * 256) + byteIN[(intByteCounter3 + 22) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm7000.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 23) % buffer_size] * 256) + byteIN[(intByteCounter3 + 24) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
                             // The third-gear limit is a single byte, unlike the 16-bit cells
                             // above.
-                            boost_limit_3rd.Text = Math.Round(Convert.ToDouble(Convert.ToByte(byteIN[intByteCounter3 + 26]), System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            boost_limit_3rd.Text = Math.Round(Convert.ToDouble(Convert.ToByte(byteIN[(intByteCounter3 + 26) % buffer_size]), System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
 
                             // Fuel, timing and cps cells are shown as raw byte values with no
                             // scaling.
-                            fuel2500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 27])).ToString();
-                            fuel3000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 28])).ToString();
-                            fuel3500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 29])).ToString();
-                            fuel4000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 30])).ToString();
-                            fuel4500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 31])).ToString();
-                            fuel5000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 32])).ToString();
-                            fuel5500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 33])).ToString();
-                            fuel6000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 34])).ToString();
-                            fuel6500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 35])).ToString();
-                            six_cyl_timing.Text = (Convert.ToByte(byteIN[intByteCounter3 + 36])).ToString();
+                            fuel2500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 27) % buffer_size])).ToString();
+                            fuel3000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 28) % buffer_size])).ToString();
+                            fuel3500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 29) % buffer_size])).ToString();
+                            fuel4000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 30) % buffer_size])).ToString();
+                            fuel4500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 31) % buffer_size])).ToString();
+                            fuel5000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 32) % buffer_size])).ToString();
+                            fuel5500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 33) % buffer_size])).ToString();
+                            fuel6000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 34) % buffer_size])).ToString();
+                            fuel6500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 35) % buffer_size])).ToString();
+                            six_cyl_timing.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 36) % buffer_size])).ToString();
 
-                            cps1500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 37])).ToString();
-                            cps2000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 38])).ToString();
-                            cps2500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 39])).ToString();
-                            cps3000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 40])).ToString();
-                            cps3500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 41])).ToString();
-                            cps4000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 42])).ToString();
-                            cps4500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 43])).ToString();
-                            cps5000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 44])).ToString();
-                            cps5500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 45])).ToString();
-                            cps6000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 46])).ToString();
-                            cps6500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 47])).ToString();
-                            cps7000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 48])).ToString();
+                            cps1500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 37) % buffer_size])).ToString();
+                            cps2000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 38) % buffer_size])).ToString();
+                            cps2500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 39) % buffer_size])).ToString();
+                            cps3000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 40) % buffer_size])).ToString();
+                            cps3500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 41) % buffer_size])).ToString();
+                            cps4000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 42) % buffer_size])).ToString();
+                            cps4500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 43) % buffer_size])).ToString();
+                            cps5000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 44) % buffer_size])).ToString();
+                            cps5500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 45) % buffer_size])).ToString();
+                            cps6000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 46) % buffer_size])).ToString();
+                            cps6500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 47) % buffer_size])).ToString();
+                            cps7000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 48) % buffer_size])).ToString();
 
                         }
 
@@ -518,7 +521,7 @@ namespace RENTERO
                             // In the standard block the sensor type sits at offset 13. The
                             // standard branch scales with local map_scale, so scale_boost, and
                             // with it the live boost display, keeps its value.
-                            tmap_sensor.Text = (Convert.ToByte(byteIN[intByteCounter3 + 13])).ToString();
+                            tmap_sensor.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 13) % buffer_size])).ToString();
 
                             if (tmap_sensor.Text.Equals("1"))               // 7 LBS (for 1st gen RENTERO)
                             {
@@ -539,43 +542,43 @@ namespace RENTERO
 
                             // Standard boost cells are one byte each. For example, 100 shows 10.0
                             // with the default factor of 10.
-                            rpm1500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[intByteCounter3 + 1])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm2000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[intByteCounter3 + 2])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm2500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[intByteCounter3 + 3])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm3000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[intByteCounter3 + 4])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm3500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[intByteCounter3 + 5])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm4000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[intByteCounter3 + 6])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm4500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[intByteCounter3 + 7])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm5000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[intByteCounter3 + 8])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm5500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[intByteCounter3 + 9])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm6000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[intByteCounter3 + 10])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm6500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[intByteCounter3 + 11])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm7000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[intByteCounter3 + 12])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            boost_limit_3rd.Text = Math.Round(Convert.ToDouble(Convert.ToByte(byteIN[intByteCounter3 + 14]), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm1500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 1) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm2000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 2) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm2500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 3) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm3000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 4) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm3500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 5) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm4000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 6) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm4500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 7) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm5000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 8) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm5500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 9) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm6000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 10) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm6500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 11) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm7000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 12) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            boost_limit_3rd.Text = Math.Round(Convert.ToDouble(Convert.ToByte(byteIN[(intByteCounter3 + 14) % buffer_size]), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
 
-                            fuel2500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 15])).ToString();
-                            fuel3000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 16])).ToString();
-                            fuel3500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 17])).ToString();
-                            fuel4000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 18])).ToString();
-                            fuel4500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 19])).ToString();
-                            fuel5000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 20])).ToString();
-                            fuel5500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 21])).ToString();
-                            fuel6000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 22])).ToString();
-                            fuel6500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 23])).ToString();
-                            six_cyl_timing.Text = (Convert.ToByte(byteIN[intByteCounter3 + 24])).ToString();
+                            fuel2500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 15) % buffer_size])).ToString();
+                            fuel3000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 16) % buffer_size])).ToString();
+                            fuel3500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 17) % buffer_size])).ToString();
+                            fuel4000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 18) % buffer_size])).ToString();
+                            fuel4500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 19) % buffer_size])).ToString();
+                            fuel5000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 20) % buffer_size])).ToString();
+                            fuel5500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 21) % buffer_size])).ToString();
+                            fuel6000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 22) % buffer_size])).ToString();
+                            fuel6500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 23) % buffer_size])).ToString();
+                            six_cyl_timing.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 24) % buffer_size])).ToString();
 
-                            cps1500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 25])).ToString();
-                            cps2000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 26])).ToString();
-                            cps2500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 27])).ToString();
-                            cps3000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 28])).ToString();
-                            cps3500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 29])).ToString();
-                            cps4000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 30])).ToString();
-                            cps4500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 31])).ToString();
-                            cps5000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 32])).ToString();
-                            cps5500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 33])).ToString();
-                            cps6000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 34])).ToString();
-                            cps6500.Text = (Convert.ToByte(byteIN[intByteCounter3 + 35])).ToString();
-                            cps7000.Text = (Convert.ToByte(byteIN[intByteCounter3 + 36])).ToString();
+                            cps1500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 25) % buffer_size])).ToString();
+                            cps2000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 26) % buffer_size])).ToString();
+                            cps2500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 27) % buffer_size])).ToString();
+                            cps3000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 28) % buffer_size])).ToString();
+                            cps3500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 29) % buffer_size])).ToString();
+                            cps4000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 30) % buffer_size])).ToString();
+                            cps4500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 31) % buffer_size])).ToString();
+                            cps5000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 32) % buffer_size])).ToString();
+                            cps5500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 33) % buffer_size])).ToString();
+                            cps6000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 34) % buffer_size])).ToString();
+                            cps6500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 35) % buffer_size])).ToString();
+                            cps7000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 36) % buffer_size])).ToString();
                         }
 
 

@@ -140,9 +140,9 @@ namespace RENTERO
 			catch
             {
 				MessageBox.Show("Failed");
+				return;
 			}
-			// The end byte is written outside the try block, so it is set even when parsing failed
-			// partway.
+			// The end byte is written once every field has parsed.
 			curBytes[26] = 36;
 
 			// Sends exactly 27 bytes, one at a time, with the per-byte delay applied in

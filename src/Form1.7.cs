@@ -250,7 +250,9 @@ namespace RENTERO
 					}
 				}
 
-				if (bluetooth_port.Equals(true)) msg = byteIN[0];
+				// A Bluetooth reply lands at byteIN[0]; with nothing received the answer is 0, as
+				// after a serial read timeout.
+				if (bluetooth_port.Equals(true)) msg = byte_counter_end > 0 ? byteIN[0] : 0;
 				else msg = Port1.ReadChar();
 
 				if (msg.Equals(""))
@@ -285,7 +287,7 @@ namespace RENTERO
 				SERout(send);
 			}
 			// Fixed 500 ms delay, then up to 200 polls of 25 ms before reading whatever has
-			// arrived.
+			// arrived. When all 200 polls find nothing, the answer is empty.
 			Thread.Sleep(500);
 
 			for (; count++ < 200; Thread.Sleep(25))
@@ -300,7 +302,7 @@ namespace RENTERO
 				}
 			}
 
-			if (count.Equals(50))
+			if (count.Equals(201))
 			{
 				return "";
 			}

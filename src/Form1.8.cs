@@ -122,10 +122,9 @@ namespace RENTERO
                     // number throws and lands in the catch below.
                     tx_bytes[27] = (byte)(Convert.ToInt32(feed_forward.Text, CultureInfo.InvariantCulture));
                     tx_bytes[28] = (byte)(Convert.ToInt32(meth_trigger.Text, CultureInfo.InvariantCulture));
-                    // Here the text is rounded to an integer first and only then multiplied by
-                    // scale_boost. For example, 12.4 becomes 12, and 12 * 7.045 = 84.54, which is
-                    // cast to 84.
-                    tx_bytes[29] = (byte)(Convert.ToInt32(Convert.ToDouble(boost_limit_1st.Text, CultureInfo.InvariantCulture)) * scale_boost);
+                    // The gear limits are multiplied before they are rounded, as in the MD200
+                    // branch. For example, 12.4 * 7.045 = 87.358 becomes 87.
+                    tx_bytes[29] = (byte)(Convert.ToInt32(Convert.ToDouble(boost_limit_1st.Text, CultureInfo.InvariantCulture) * scale_boost));
                     tx_bytes[30] = (byte)(Convert.ToInt32(future_use_a.Text, CultureInfo.InvariantCulture));
                     tx_bytes[31] = (byte)(Convert.ToInt32(m1lagfix.Text, CultureInfo.InvariantCulture));
                     // The toggle byte sits at offset 32 in the PRO frame and at offset 19 in the
@@ -134,12 +133,12 @@ namespace RENTERO
                     tx_bytes[33] = (byte)(Convert.ToInt32(m1pidgain.Text, CultureInfo.InvariantCulture));
                     tx_bytes[34] = (byte)(Convert.ToInt32(open_loop.Text, CultureInfo.InvariantCulture));
                     tx_bytes[35] = (byte)(Convert.ToInt32(m1throttle.Text, CultureInfo.InvariantCulture));
-                    tx_bytes[36] = (byte)(Convert.ToInt32(Convert.ToDouble(boost_limit_2nd.Text, CultureInfo.InvariantCulture)) * scale_boost);
+                    tx_bytes[36] = (byte)(Convert.ToInt32(Convert.ToDouble(boost_limit_2nd.Text, CultureInfo.InvariantCulture) * scale_boost));
                     tx_bytes[37] = (byte)(Convert.ToInt32(meth_safety.Text, CultureInfo.InvariantCulture));
                     // Sends the sensor selector itself, so the device receives the same code that
                     // chose scale_boost.
                     tx_bytes[38] = (byte)(Convert.ToInt32(tmap_sensor.Text, CultureInfo.InvariantCulture));
-                    tx_bytes[39] = (byte)(Convert.ToInt32(Convert.ToDouble(boost_limit_3rd.Text, CultureInfo.InvariantCulture)) * scale_boost);
+                    tx_bytes[39] = (byte)(Convert.ToInt32(Convert.ToDouble(boost_limit_3rd.Text, CultureInfo.InvariantCulture) * scale_boost));
                     /* 2750RPM is now used as the transition RPM vs the old 2500RPM value */
                     tx_bytes[40] = (byte)(Convert.ToInt32(fuel2500.Text, CultureInfo.InvariantCulture));
                     tx_bytes[41] = (byte)(Convert.ToInt32(fuel3000.Text, CultureInfo.InvariantCulture));
@@ -177,9 +176,9 @@ namespace RENTERO
                 }
                 catch
                 {
-                    // After this message the code carries on, so the terminator is still set and
-                    // the frame is still sent.
+                    // After this message nothing is sent, and the status does not report a save.
                     _ = System.Windows.Forms.MessageBox.Show("Failed Settings Save");
+                    return;
                 }
                 /* special terminating byte, only need 1 not 64 at this end (64 bytes are sent to kernel, 63 bytes are
                  * sent to the emcu and le terminating byte doesnt get sent since TunerPro identifies the end of the
@@ -264,6 +263,7 @@ namespace RENTERO
                 catch
                 {
                     _ = System.Windows.Forms.MessageBox.Show("Failed");
+                    return;
                 }
                 /* special terminating byte, only need 1 not 50 at this end */
                 tx_bytes[50] = (byte)'#';
@@ -271,7 +271,7 @@ namespace RENTERO
                 // at offset 50.
                 this.SERoutBYTES(tx_bytes, 51);
             }
-            // Shown after either branch, including when the catch above has reported a failure.
+            // Shown after either branch, once its frame has been sent.
             status_update("Settings Saved!");
         }
     }

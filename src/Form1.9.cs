@@ -12,8 +12,9 @@ namespace RENTERO {
         private bool MAP1valid() {
             int x;
             decimal y;
-            // The sensor and platform branches pick a limit for y, but the assignment just below
-            // replaces it, so every rpm target and the boost failsafe are checked against 0-60.
+            // The sensor and platform branches pick a limit for y that keeps a scaled rpm target
+            // or boost failsafe within one byte of the standard frame. The Pro frame gives them
+            // two bytes each, so on a Pro board they are checked against 0-60.
             if (tmap_sensor.Text.Equals("1")) {
                 y = 36.1m;
             }
@@ -26,7 +27,7 @@ namespace RENTERO {
             else {
                 y = 25m;
             }
-            y = 60;
+            if (JB4PRO_system) y = 60;
             // The cps fields are held to 0-100 and the fuel fields to 0-200. Decimals are
             // accepted, so 99.5 passes.
             decimal t = Convert.ToDecimal(cps1500.Text, System.Globalization.CultureInfo.InvariantCulture);
@@ -194,7 +195,7 @@ namespace RENTERO {
             }
 
             // The rpm targets use the limit y, and the message shows it, for example "Valid
-            // 1500rpm target is 0 - 60".
+            // 1500rpm target is 0 - 25".
             t = Convert.ToDecimal(rpm1500.Text, System.Globalization.CultureInfo.InvariantCulture);
             if (t < 0 || t > y)
             {

@@ -654,7 +654,7 @@ namespace RENTERO
                 }
 
                 // save the supplied port list to readd if we dont get a list
-                String[] com_ports = p;
+                String[] com_ports = (String[])p.Clone();
 
                 var j = 0;
                 try

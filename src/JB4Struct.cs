@@ -94,7 +94,7 @@ namespace RENTERO
             meth = p12;
             oiltemp = p14;
             gear = p15;
-            ffpid = p16;
+            ffpid = p13;
             afr2 = d8;
             cps = d9;
             kr_1 = d10;

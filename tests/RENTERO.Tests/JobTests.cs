@@ -76,6 +76,10 @@ namespace RENTERO.Tests
                 // a tick of t1 queued before the timer stopped comes after the port closed
                 app.Call("timer1_Tick", null, EventArgs.Empty);
                 Assert.EndsWith("Disconnected", app.Title);
+                // a device caption with a chip number before the port
+                app.Set("commportB", "CP2102 USB to UART Bridge (" + app.Port + ")");
+                app.Menu("connectToolStripMenuItem1");
+                app.Until(() => app.Title.EndsWith("Connected"), "connected by caption");
             }
         }
 
@@ -197,7 +201,8 @@ namespace RENTERO.Tests
             using (var app = new App(connect: false))
             {
                 string file = Temp("rentero_load.csv");
-                File.WriteAllText(file, Log + Row(0.25, 3000, 95) + Row(0.5, 3100, 95) + Row(0.75, 3200, 95));
+                // the time value resets after the second row
+                File.WriteAllText(file, Log + Row(0.25, 3000, 95) + Row(0.5, 3100, 95) + Row(0.25, 3200, 95) + Row(0.75, 3300, 95));
                 app.Key("F8");
                 app.Answer("Open", file);
                 app.Until(() => app.Title.Contains("Firmware: 7/1"), "summary in the title");
@@ -206,7 +211,8 @@ namespace RENTERO.Tests
                 Assert.Equal("70", app.Text("feed_forward"));
                 Assert.Equal("61", app.Text("cps7000"));
                 Assert.True(Checked(app, "fud_bit2"));
-                Assert.Equal(3, Points(app, 2));
+                Assert.Equal(4, Points(app, 2));
+                Assert.Equal(new[] { 0.25, 0.5, 1.5, 2.0 }, app.Field<LogPoint[]>("inDATA").Take(4).Select(p => p.timestamp));
             }
         }
 
