@@ -174,12 +174,12 @@ namespace RENTERO
 						// The reply carries the number followed by "W". The index must be above 0
 						// so there are digits to parse. A reply that fails to parse keeps the
 						// previous cksum.
-						int hiddenCR = s.IndexOf("W");
-						if (hiddenCR > 0)
+						int w_pos = s.IndexOf("W");
+						if (w_pos > 0)
 						{
 							try
 							{
-								cksum = Convert.ToInt32(s.Substring(0, hiddenCR));
+								cksum = Convert.ToInt32(s.Substring(0, w_pos));
 							}
 							catch { /* nothing to do here */ }
 						}

@@ -23,14 +23,13 @@ namespace RENTERO
         private void loadToolStripMenuItem_Click_1(object sender, EventArgs e)
         {
             string tempSTR = "";
-            string mdeSTR = "";
+            string optionsSTR = "";
             string outputSTR = "";
-            string linSTR = "";
             string tempUNIT = "";
             int nextCOMMA;
-            double mpSERIAL = 0;
+            double lastMS = 0;
             double tempMS = 0;
-            double mpCALC = 0;
+            double logMS = 0;
             // Live logging and the poll timer are stopped and the tool goes offline first, so no
             // incoming serial data writes into inDATA while the file is parsed into it.
             SERout("B");
@@ -39,7 +38,7 @@ namespace RENTERO
             goOffLine();
             try
             {
-                int hjj = 0;
+                int blockCOUNT = 0;
                 OpenFileDialog openFileDialog1 = new OpenFileDialog();
                 openFileDialog1.Filter = "CSV files (*.csv)|*.csv|All files (*.*)|*.*";
                 openFileDialog1.FilterIndex = 1;
@@ -57,10 +56,10 @@ namespace RENTERO
                     tempSTR = sr.ReadLine();
                     // Each pass parses one settings block: a general row, then a boost row, then
                     // it reads ahead to the next line with content. The loop ends at end of file,
-                    // after 10 passes (hjj counts passes), on a line of 4 characters or fewer, or
+                    // after 10 passes (blockCOUNT counts passes), on a line of 4 characters or fewer, or
                     // on a line starting with "TIME" in any case. That "TIME" header line is
                     // consumed here, so the data loop below starts on the first data row.
-                    while (tempSTR != null && hjj++ < 10 && (tempSTR.Length > 4) && !tempSTR.Substring(0, 4).ToUpper().Equals("TIME"))
+                    while (tempSTR != null && blockCOUNT++ < 10 && (tempSTR.Length > 4) && !tempSTR.Substring(0, 4).ToUpper().Equals("TIME"))
                     {
                         try
                         {
@@ -180,8 +179,8 @@ namespace RENTERO
                                     case 6: boost_limit_2nd.Text = tempUNIT; break;
                                     case 7: boost_limit_3rd.Text = tempUNIT; break;
                                     // Field 8 goes through parse_fud, and its result is kept in
-                                    // mdeSTR for the summary shown after loading.
-                                    case 8: mdeSTR = parse_fud(tempUNIT); break;
+                                    // optionsSTR for the summary shown after loading.
+                                    case 8: optionsSTR = parse_fud(tempUNIT); break;
                                     case 9: tmap_sensor.Text = tempUNIT; break;
                                     case 10: six_cyl_timing.Text = tempUNIT; break;
                                     case 11: last_safety.Text = tempUNIT; break;
@@ -225,7 +224,7 @@ namespace RENTERO
                     // One-line summary of the file and key settings, shown in the title bar only
                     // after the data rows have been charted.
                     outputSTR = openFileDialog1.FileName + " Firmware: " + JB4firmware.Text + ", FF: "
-                    + feed_forward.Text + ", OL: " + open_loop.Text + ", Options: " + mdeSTR + ", LS: " + last_safety.Text;
+                    + feed_forward.Text + ", OL: " + open_loop.Text + ", Options: " + optionsSTR + ", LS: " + last_safety.Text;
                   
 
                     // dataPOS is reset so this file's rows overwrite inDATA from index 0. Slots
@@ -246,7 +245,6 @@ namespace RENTERO
                         // short trailer or blank lines never become rows.
                         if (!tempSTR.Equals("") && tempSTR.Length > 40)
                         {
-                            linSTR = tempSTR;
                             try
                             {
                                 // Fields that appear only in longer rows are zeroed first. A row
@@ -290,20 +288,20 @@ namespace RENTERO
                                 // "." is always the decimal separator, whatever the PC locale.
                                 tempMS = Convert.ToDouble(tempUNIT, CultureInfo.InvariantCulture);
                                 // Timestamps are made never to decrease. A forward step adds the
-                                // raw difference. When the raw value is below mpSERIAL, exactly 1
-                                // is added. mpSERIAL then takes the raw value, so the next raw
+                                // raw difference. When the raw value is below lastMS, exactly 1
+                                // is added. lastMS then takes the raw value, so the next raw
                                 // value is compared against it. For example, raw 100, 150, 20, 30
                                 // give 100, 150, 151, 161.
-                                if (tempMS < mpSERIAL)
+                                if (tempMS < lastMS)
                                 {
-                                    mpCALC += 1;
+                                    logMS += 1;
                                 }
                                 else
                                 {
-                                    mpCALC += (tempMS - mpSERIAL);
+                                    logMS += (tempMS - lastMS);
                                 }
-                                mpSERIAL = tempMS;
-                                inDATA[dataPOS].timestamp = mpCALC;
+                                lastMS = tempMS;
+                                inDATA[dataPOS].timestamp = logMS;
 
                                 nextCOMMA = tempSTR.IndexOf(",", 0);
                                 tempUNIT = tempSTR.Substring(0, nextCOMMA);
@@ -850,13 +848,13 @@ namespace RENTERO
         /// </summary>
         private void maploaddelay_TextChanged(object sender, CancelEventArgs e)
         {
-            int tempUNIT = 0;
+            int delay = 0;
 
 
             try
             {
-                tempUNIT = Convert.ToInt16(maploaddelay.Text, CultureInfo.InvariantCulture);
-                if ((tempUNIT) < 0 || (tempUNIT) > 255)
+                delay = Convert.ToInt16(maploaddelay.Text, CultureInfo.InvariantCulture);
+                if (delay < 0 || delay > 255)
                 {
                     maploaddelay.Text = "0";
                     MessageBox.Show("Valid input is 0-50");
@@ -864,7 +862,7 @@ namespace RENTERO
                 }
                 else
                 {
-                    msDELAY = tempUNIT;
+                    msDELAY = delay;
                     Properties.Settings.Default.delayMS = msDELAY;
                     Properties.Settings.Default.Save();
 
@@ -943,10 +941,9 @@ namespace RENTERO
         /// </summary>
         private void rbutton_CheckedChanged(object sender, EventArgs e)
         {
-            string toNERD = "";
+            string reply = "";
             int count = 0;
             code_readout.Text = "";
-            byte[] SERoutDATA = { 255, 254, 253, 69 };
             try
             {
                 // The port is configured only when it is closed: the name comes from find_port,
@@ -976,15 +973,15 @@ namespace RENTERO
                 {
                     // The status line shows the text received on the previous pass alongside the
                     // attempt counter.
-                    status_update("Attempting reset... " + (count + 1).ToString() + " / 750 " + toNERD);
+                    status_update("Attempting reset... " + (count + 1).ToString() + " / 750 " + reply);
                     SERout_FAST("UT");
-                    toNERD = Port1.ReadExisting();
-                    code_readout.Text += toNERD;
+                    reply = Port1.ReadExisting();
+                    code_readout.Text += reply;
                     code_readout.Refresh();
 
                     // Only a "Y2;" inside a single ReadExisting chunk is detected. A marker split
                     // across two reads is not matched.
-                    if (toNERD.Contains("Y2;"))
+                    if (reply.Contains("Y2;"))
                     {
                         break;
                     }
@@ -1036,7 +1033,7 @@ namespace RENTERO
             try
             {
                 temp = Convert.ToInt16(boostSCALE.Text, CultureInfo.InvariantCulture);
-                if ((temp) < 0 || (temp) > 100)
+                if (temp < 0 || temp > 100)
                 {
                     // Writing Text raises this handler again. "50" is within range, so the second
                     // pass applies 50 as the axis maximum.

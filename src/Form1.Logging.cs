@@ -272,15 +272,14 @@ namespace RENTERO
         {
             try
             {
-                int rpm_val = System.Convert.ToInt16(this.tps.Text, System.Globalization.CultureInfo.InvariantCulture);
-                // The tps box is read here even though the variable is named rpm_val. With
-                // ll_wotonly off every call keeps down_count at 10; with it on, a value above 40
+                int tps_val = System.Convert.ToInt16(this.tps.Text, System.Globalization.CultureInfo.InvariantCulture);
+                // With ll_wotonly off every call keeps down_count at 10; with it on, a tps above 40
                 // refills it to 10 and anything at or below 40 counts it down by one per call.
                 if (this.ll_wotonly.Equals(false))
                 {
                     down_count = 10;
                 }
-                else if (rpm_val > 40)
+                else if (tps_val > 40)
                 {
                     down_count = 10;
                 }

@@ -164,11 +164,11 @@ namespace RENTERO
                     tx_bytes[60] = (byte)(Convert.ToInt32(cps6500.Text, CultureInfo.InvariantCulture));
                     tx_bytes[61] = (byte)(Convert.ToInt32(cps7000.Text, CultureInfo.InvariantCulture));
                     /* 63 bytes are sent to the []emcu */
-                    for (int jjj = 1; jjj < 62; jjj++)
+                    for (int i = 1; i < 62; i++)
                     {
                         // The checksum covers bytes 1 through 61 and excludes both the leading 'R'
                         // and the checksum slot itself.
-                        checksum += tx_bytes[jjj];
+                        checksum += tx_bytes[i];
                     }
                     // Keeps the low eight bits of the sum. For example, a total of 1000 gives 1000
                     // % 256 = 232.
@@ -253,9 +253,9 @@ namespace RENTERO
                     tx_bytes[48] = (byte)(Convert.ToInt32(cps7000.Text, CultureInfo.InvariantCulture));
                     // The checksum covers bytes 1 through 48 and excludes the 'R' and the checksum
                     // slot.
-                    for (int jjj = 1; jjj < 49; jjj++)
+                    for (int i = 1; i < 49; i++)
                     {
-                        checksum += tx_bytes[jjj];
+                        checksum += tx_bytes[i];
                     }
                     // Low eight bits of the payload sum, placed directly after the last data byte.
                     tx_bytes[49] = (byte)(checksum % 256);
