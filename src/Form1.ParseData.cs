@@ -32,15 +32,12 @@ namespace RENTERO
             int intByteCounter = 0;
             int intByteCounter2 = 0;
             int intByteCounter3;
-            double doubDiv50;
             double map_scale;
 
-            byte[] tempa = new byte[40];
             byte[] tempz = new byte[12];
 
             byte[] tempbytes = new byte[1];
             byte[] tempbyte = new byte[1];
-            Encoding anEncoder = System.Text.UTF8Encoding.UTF8;
 
             String String1 = "";
             String tempbuf = "";
@@ -275,8 +272,7 @@ namespace RENTERO
                         {
                             // The displayed value is the difference between successive clock
                             // samples. For example, 12000 after 11950 shows 50.
-                            doubDiv50 = (((Convert.ToInt32(String1, System.Globalization.CultureInfo.InvariantCulture) - ln_lastCLOCK)) / 1);
-                            clock.Text = (Convert.ToInt32(doubDiv50)).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                            clock.Text = (Convert.ToInt32(String1, System.Globalization.CultureInfo.InvariantCulture) - ln_lastCLOCK).ToString(System.Globalization.CultureInfo.InvariantCulture);
                             ln_lastCLOCK
                                 = Convert.ToInt32(String1, System.Globalization.CultureInfo.InvariantCulture);
                         }
@@ -285,8 +281,7 @@ namespace RENTERO
                     {   // (X) / 255 * 100 = PWM
                         // Scales 0..255 to a duty of 0..100 percent. For example, 255 × 0.3921568
                         // ≈ 100, and 128 gives 50.
-                        doubDiv50 = (Convert.ToDouble(String1, System.Globalization.CultureInfo.InvariantCulture) * 0.3921568);
-                        pwm.Text = ((Convert.ToInt16(doubDiv50)).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        pwm.Text = Convert.ToInt16(Convert.ToDouble(String1, System.Globalization.CultureInfo.InvariantCulture) * 0.3921568).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (tempbuf.Equals("E"))                                  // Fuel
                     {
@@ -308,8 +303,7 @@ namespace RENTERO
                     {
                         // Divides by 1.61, so 161 shows 100. Convert.ToInt16 rounds to the nearest
                         // whole number.
-                        doubDiv50 = Convert.ToDouble(String1, System.Globalization.CultureInfo.InvariantCulture) / 1.61;
-                        speed.Text = (Convert.ToInt16(doubDiv50)).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                        speed.Text = Convert.ToInt16(Convert.ToDouble(String1, System.Globalization.CultureInfo.InvariantCulture) / 1.61).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (tempbuf.Equals("^"))                                  // AFR
                     {

@@ -356,7 +356,7 @@ namespace RENTERO
     {
       StringBuilder stringBuilder = new StringBuilder(ba.Length * 2);
       foreach (byte num in ba)
-        stringBuilder.AppendFormat("{0:x2}", (object) num);
+        stringBuilder.AppendFormat("{0:x2}", num);
       return stringBuilder.ToString().ToUpper();
     }
 
@@ -395,10 +395,10 @@ namespace RENTERO
     /// </summary>
     public void ATTClientGroupFoundEvent(object sender, GroupFoundEventArgs e)
     {
-      if (!e.end.Equals((ushort) 65535))
+      if (!e.end.Equals(ushort.MaxValue))
         return;
       // The sum is cast back to ushort, so a start of 0xFFFE or 0xFFFF wraps to 0 or 1.
-      this.bt_service = (ushort) ((uint) e.start + 2U);
+      this.bt_service = (ushort) (e.start + 2);
     }
 
     /// <summary>
@@ -424,9 +424,9 @@ namespace RENTERO
         return;
       // Drops connection 0 first, then ends any running GAP procedure. Mode (0, 0) then sets the
       // radio to non-discoverable and non-connectable.
-      this.bglib.SendCommand(this.Port1, this.bglib.BLECommandConnectionDisconnect((byte) 0));
+      this.bglib.SendCommand(this.Port1, this.bglib.BLECommandConnectionDisconnect(0));
       this.bglib.SendCommand(this.Port1, this.bglib.BLECommandGAPEndProcedure());
-      this.bglib.SendCommand(this.Port1, this.bglib.BLECommandGAPSetMode((byte) 0, (byte) 0));
+      this.bglib.SendCommand(this.Port1, this.bglib.BLECommandGAPSetMode(0, 0));
       // Only the local flag is cleared; no reply to these commands is awaited.
       this.bluetooth_connected = false;
     }
@@ -462,8 +462,7 @@ namespace RENTERO
       this.bt_send_in_progress = true;
       // Connection handle 0 and the handle found in ATTClientGroupFoundEvent are used. bt_service
       // must be set before this is called.
-      byte[] command = this.bglib.BLECommandATTClientAttributeWrite((byte) 0, this.bt_service, bytes);
-      this.bglib.SendCommand(this.Port1, command);
+      this.bglib.SendCommand(this.Port1, this.bglib.BLECommandATTClientAttributeWrite(0, this.bt_service, bytes));
       return true;
     }
 
@@ -481,8 +480,7 @@ namespace RENTERO
           return false;
       }
       this.bt_send_in_progress = true;
-      byte[] command = this.bglib.BLECommandATTClientAttributeWrite((byte) 0, this.bt_service, lc_output);
-      this.bglib.SendCommand(this.Port1, command);
+      this.bglib.SendCommand(this.Port1, this.bglib.BLECommandATTClientAttributeWrite(0, this.bt_service, lc_output));
       return true;
     }
 
