@@ -29,9 +29,9 @@ namespace RENTERO
             // Each value is sent with an identifier character followed by its body.
             //
 
-            int intByteCounter = 0;
-            int intByteCounter2 = 0;
-            int intByteCounter3;
+            int read_pos = 0;
+            int unread = 0;
+            int id_pos;
             double map_scale;
 
             byte[] tempz = new byte[12];
@@ -75,7 +75,7 @@ namespace RENTERO
                         // Only the wired port is polled here. Bytes for the Bluetooth link are
                         // placed in byteIN and byte_counter_end elsewhere.
                         byteIN[byte_counter_end] = (byte)Port1.ReadByte();                        // Yes, fetch one byte
-                        intByteCounter2++;
+                        unread++;
                         byte_counter_end++;
                         // byteIN is a ring buffer of buffer_size bytes. The write index wraps to 0
                         // here and at every other increment, so indexes stay in 0..buffer_size-1.
@@ -92,26 +92,26 @@ namespace RENTERO
                 // The count of unprocessed bytes runs from the read index to the write index,
                 // across the wrap of the ring buffer. The "a" and "Z" length checks rely on this
                 // count.
-                intByteCounter2 = (byte_counter_end - byte_counter + buffer_size) % buffer_size;          // bytes still unprocessed by parser?
+                unread = (byte_counter_end - byte_counter + buffer_size) % buffer_size;          // bytes still unprocessed by parser?
 
                 // Frames already in the buffer are decoded even when nothing new arrived, which
                 // finishes frames cut short by a previous early return.
                 while (!(byte_counter == byte_counter_end))                                 // decode even when Rx buffer is empty
                 {
-                    intByteCounter = byte_counter;
+                    read_pos = byte_counter;
 
                     // A single byte is decoded as UTF-8, so identifiers are expected to be single
                     // ASCII characters.
-                    tempbyte[0] = byteIN[intByteCounter];       // id letter
+                    tempbyte[0] = byteIN[read_pos];       // id letter
                     tempbuf = System.Text.Encoding.UTF8.GetString(tempbyte);
-                    intByteCounter3 = intByteCounter;            // point to id letter
+                    id_pos = read_pos;            // point to id letter
 
                     String1 = "";                                // body
-                    intByteCounter++;
-                    intByteCounter2--;
-                    if (intByteCounter.Equals(buffer_size))
+                    read_pos++;
+                    unread--;
+                    if (read_pos.Equals(buffer_size))
                     {
-                        intByteCounter = 0;
+                        read_pos = 0;
                     }
 
 
@@ -120,10 +120,10 @@ namespace RENTERO
                         int map_size;
                         // A Pro map block carries 48 bytes after the letter and a standard one
                         // carries 36. The block is only skipped here. The fields are read later
-                        // from offsets of intByteCounter3, the letter's position, wrapped at
+                        // from offsets of id_pos, the letter's position, wrapped at
                         // buffer_size.
                         map_size = JB4PRO_system ? 48 : 36;
-                        if (intByteCounter2 < map_size)
+                        if (unread < map_size)
                         {
                             // byte_counter still points at the "a" letter, so returning here keeps
                             // the partial frame and re-reads it whole on a later call.
@@ -134,11 +134,11 @@ namespace RENTERO
                         // correctly at buffer_size and the unread count drops with it.
                         for (int it = 0; it < map_size; it++)
                         {
-                            intByteCounter++;
-                            intByteCounter2--;
-                            if (intByteCounter.Equals(buffer_size))
+                            read_pos++;
+                            unread--;
+                            if (read_pos.Equals(buffer_size))
                             {
-                                intByteCounter = 0;
+                                read_pos = 0;
                             }
                         }
                     }
@@ -147,24 +147,24 @@ namespace RENTERO
                     {
                         // A VIN is always exactly 12 raw bytes, so the parse waits until all of
                         // them have arrived.
-                        if (intByteCounter2 < 12)
+                        if (unread < 12)
                         {
                             return;                                     // not complete data
                         }
 
                         for (int it = 0; it < 12; it++)
                         {
-                            tempz[it] = byteIN[intByteCounter++];
-                            intByteCounter2--;
+                            tempz[it] = byteIN[read_pos++];
+                            unread--;
                             // Bytes 0 and 255 are turned into spaces so the ASCII string shows
                             // blanks in place of unset positions.
-                            if ((tempz[it] == (byte)0) || (tempz[it] == (byte)255))
+                            if ((tempz[it] == 0) || (tempz[it] == 255))
                             {
-                                tempz[it] = (byte)0x20;
+                                tempz[it] = 0x20;
                             }
-                            if (intByteCounter.Equals(buffer_size))
+                            if (read_pos.Equals(buffer_size))
                             {
-                                intByteCounter = 0;
+                                read_pos = 0;
                             }
                         }
                         // ASCII turns each byte into one character, so the string is always 12
@@ -176,7 +176,7 @@ namespace RENTERO
                     {
                         while (true)                                            // real number
                         {
-                            if (intByteCounter == byte_counter_end)
+                            if (read_pos == byte_counter_end)
                             {
                                 // The end of received data was reached before any terminating
                                 // byte. The number may still be growing, so nothing is consumed
@@ -186,26 +186,26 @@ namespace RENTERO
                             // Bytes 46 to 57 are '.', '/' and '0' to '9'. The first byte outside
                             // that range is the next frame's identifier, so it is left unconsumed.
                             // The '/' lets the firmware string ("q") pass through as one body.
-                            if ((byteIN[intByteCounter] < (byte)46) || (byteIN[intByteCounter] > (byte)57))          // is ASCII digit, '.' or '/'?
+                            if ((byteIN[read_pos] < 46) || (byteIN[read_pos] > 57))          // is ASCII digit, '.' or '/'?
                             {
                                 break;                                          // no more digits of real number
                             }
 
-                            tempbytes[0] = byteIN[intByteCounter];
+                            tempbytes[0] = byteIN[read_pos];
                             String1 = String1 + System.Text.Encoding.UTF8.GetString(tempbytes);
 
-                            intByteCounter++;
-                            intByteCounter2--;
-                            if (intByteCounter.Equals(buffer_size))
+                            read_pos++;
+                            unread--;
+                            if (read_pos.Equals(buffer_size))
                             {
-                                intByteCounter = 0;
+                                read_pos = 0;
                             }
                         }
                     }
                     // byte_counter moves past the frame before its body is converted. If a
                     // conversion below throws, the catch ends this call, but the next call resumes
                     // after the bad frame rather than failing on it again.
-                    byte_counter = intByteCounter;   // update buffer pointer
+                    byte_counter = read_pos;   // update buffer pointer
 
                     // Assign .text value to a form control object. We use the identifier to let us know what object it will be sent to.
                     // If assigning Int32 values always run it through the Convert method or you will get the ASCII decimal that represents your text.
@@ -289,11 +289,11 @@ namespace RENTERO
                     }
                     else if (tempbuf.Equals("&"))                                  // Exhaust Gas Temperature
                     {
-                        egt.Text = Math.Round(Convert.ToDecimal(String1, System.Globalization.CultureInfo.InvariantCulture) / 1, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                        egt.Text = Math.Round(Convert.ToDecimal(String1, System.Globalization.CultureInfo.InvariantCulture), 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (tempbuf.Equals("k"))                                  // Trims (2)
                     {
-                        trims2.Text = Math.Round(Convert.ToDecimal(String1, System.Globalization.CultureInfo.InvariantCulture) / 1, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                        trims2.Text = Math.Round(Convert.ToDecimal(String1, System.Globalization.CultureInfo.InvariantCulture), 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (tempbuf.Equals("!"))                                  // Transmission Gear
                     {
@@ -444,7 +444,7 @@ namespace RENTERO
                             // so that scale_boost is updated before the map values below are
                             // scaled. Because this changes the field, live boost values that
                             // follow also use the new factor.
-                            tmap_sensor.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 25) % buffer_size])).ToString();
+                            tmap_sensor.Text = byteIN[(id_pos + 25) % buffer_size].ToString();
 
                             if (tmap_sensor.Text.Equals("1"))               // 7 LBS (for 1st gen RENTERO)
                             {
@@ -465,47 +465,47 @@ namespace RENTERO
 
                             // Pro boost cells are 16-bit, high byte first. For example, bytes 0x01
                             // and 0x2C give 300, which shows 30.0 with the default factor of 10.
-                            rpm1500.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 1) % buffer_size] * 256) + byteIN[(intByteCounter3 + 2) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm2000.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 3) % buffer_size] * 256) + byteIN[(intByteCounter3 + 4) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm2500.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 5) % buffer_size] * 256) + byteIN[(intByteCounter3 + 6) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm3000.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 7) % buffer_size] * 256) + byteIN[(intByteCounter3 + 8) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm3500.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 9) % buffer_size] * 256) + byteIN[(intByteCounter3 + 10) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm4000.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 11) % buffer_size] * 256) + byteIN[(intByteCounter3 + 12) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm4500.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 13) % buffer_size] * 256) + byteIN[(intByteCounter3 + 14) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm5000.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 15) % buffer_size] * 256) + byteIN[(intByteCounter3 + 16) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm5500.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 17) % buffer_size] * 256) + byteIN[(intByteCounter3 + 18) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm6000.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 19) % buffer_size] * 256) + byteIN[(intByteCounter3 + 20) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm6500.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 21) % buffer_size] * 256) + byteIN[(intByteCounter3 + 22) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm7000.Text = Math.Round(Convert.ToDouble((byteIN[(intByteCounter3 + 23) % buffer_size] * 256) + byteIN[(intByteCounter3 + 24) % buffer_size], System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm1500.Text = Math.Round(((byteIN[(id_pos + 1) % buffer_size] * 256) + byteIN[(id_pos + 2) % buffer_size]) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm2000.Text = Math.Round(((byteIN[(id_pos + 3) % buffer_size] * 256) + byteIN[(id_pos + 4) % buffer_size]) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm2500.Text = Math.Round(((byteIN[(id_pos + 5) % buffer_size] * 256) + byteIN[(id_pos + 6) % buffer_size]) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm3000.Text = Math.Round(((byteIN[(id_pos + 7) % buffer_size] * 256) + byteIN[(id_pos + 8) % buffer_size]) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm3500.Text = Math.Round(((byteIN[(id_pos + 9) % buffer_size] * 256) + byteIN[(id_pos + 10) % buffer_size]) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm4000.Text = Math.Round(((byteIN[(id_pos + 11) % buffer_size] * 256) + byteIN[(id_pos + 12) % buffer_size]) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm4500.Text = Math.Round(((byteIN[(id_pos + 13) % buffer_size] * 256) + byteIN[(id_pos + 14) % buffer_size]) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm5000.Text = Math.Round(((byteIN[(id_pos + 15) % buffer_size] * 256) + byteIN[(id_pos + 16) % buffer_size]) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm5500.Text = Math.Round(((byteIN[(id_pos + 17) % buffer_size] * 256) + byteIN[(id_pos + 18) % buffer_size]) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm6000.Text = Math.Round(((byteIN[(id_pos + 19) % buffer_size] * 256) + byteIN[(id_pos + 20) % buffer_size]) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm6500.Text = Math.Round(((byteIN[(id_pos + 21) % buffer_size] * 256) + byteIN[(id_pos + 22) % buffer_size]) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm7000.Text = Math.Round(((byteIN[(id_pos + 23) % buffer_size] * 256) + byteIN[(id_pos + 24) % buffer_size]) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
                             // The third-gear limit is a single byte, unlike the 16-bit cells
                             // above.
-                            boost_limit_3rd.Text = Math.Round(Convert.ToDouble(Convert.ToByte(byteIN[(intByteCounter3 + 26) % buffer_size]), System.Globalization.CultureInfo.InvariantCulture) / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            boost_limit_3rd.Text = Math.Round(byteIN[(id_pos + 26) % buffer_size] / scale_boost, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
 
                             // Fuel, timing and cps cells are shown as raw byte values with no
                             // scaling.
-                            fuel2500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 27) % buffer_size])).ToString();
-                            fuel3000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 28) % buffer_size])).ToString();
-                            fuel3500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 29) % buffer_size])).ToString();
-                            fuel4000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 30) % buffer_size])).ToString();
-                            fuel4500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 31) % buffer_size])).ToString();
-                            fuel5000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 32) % buffer_size])).ToString();
-                            fuel5500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 33) % buffer_size])).ToString();
-                            fuel6000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 34) % buffer_size])).ToString();
-                            fuel6500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 35) % buffer_size])).ToString();
-                            six_cyl_timing.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 36) % buffer_size])).ToString();
+                            fuel2500.Text = byteIN[(id_pos + 27) % buffer_size].ToString();
+                            fuel3000.Text = byteIN[(id_pos + 28) % buffer_size].ToString();
+                            fuel3500.Text = byteIN[(id_pos + 29) % buffer_size].ToString();
+                            fuel4000.Text = byteIN[(id_pos + 30) % buffer_size].ToString();
+                            fuel4500.Text = byteIN[(id_pos + 31) % buffer_size].ToString();
+                            fuel5000.Text = byteIN[(id_pos + 32) % buffer_size].ToString();
+                            fuel5500.Text = byteIN[(id_pos + 33) % buffer_size].ToString();
+                            fuel6000.Text = byteIN[(id_pos + 34) % buffer_size].ToString();
+                            fuel6500.Text = byteIN[(id_pos + 35) % buffer_size].ToString();
+                            six_cyl_timing.Text = byteIN[(id_pos + 36) % buffer_size].ToString();
 
-                            cps1500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 37) % buffer_size])).ToString();
-                            cps2000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 38) % buffer_size])).ToString();
-                            cps2500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 39) % buffer_size])).ToString();
-                            cps3000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 40) % buffer_size])).ToString();
-                            cps3500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 41) % buffer_size])).ToString();
-                            cps4000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 42) % buffer_size])).ToString();
-                            cps4500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 43) % buffer_size])).ToString();
-                            cps5000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 44) % buffer_size])).ToString();
-                            cps5500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 45) % buffer_size])).ToString();
-                            cps6000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 46) % buffer_size])).ToString();
-                            cps6500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 47) % buffer_size])).ToString();
-                            cps7000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 48) % buffer_size])).ToString();
+                            cps1500.Text = byteIN[(id_pos + 37) % buffer_size].ToString();
+                            cps2000.Text = byteIN[(id_pos + 38) % buffer_size].ToString();
+                            cps2500.Text = byteIN[(id_pos + 39) % buffer_size].ToString();
+                            cps3000.Text = byteIN[(id_pos + 40) % buffer_size].ToString();
+                            cps3500.Text = byteIN[(id_pos + 41) % buffer_size].ToString();
+                            cps4000.Text = byteIN[(id_pos + 42) % buffer_size].ToString();
+                            cps4500.Text = byteIN[(id_pos + 43) % buffer_size].ToString();
+                            cps5000.Text = byteIN[(id_pos + 44) % buffer_size].ToString();
+                            cps5500.Text = byteIN[(id_pos + 45) % buffer_size].ToString();
+                            cps6000.Text = byteIN[(id_pos + 46) % buffer_size].ToString();
+                            cps6500.Text = byteIN[(id_pos + 47) % buffer_size].ToString();
+                            cps7000.Text = byteIN[(id_pos + 48) % buffer_size].ToString();
 
                         }
 
@@ -515,7 +515,7 @@ namespace RENTERO
                             // In the standard block the sensor type sits at offset 13. The
                             // standard branch scales with local map_scale, so scale_boost, and
                             // with it the live boost display, keeps its value.
-                            tmap_sensor.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 13) % buffer_size])).ToString();
+                            tmap_sensor.Text = byteIN[(id_pos + 13) % buffer_size].ToString();
 
                             if (tmap_sensor.Text.Equals("1"))               // 7 LBS (for 1st gen RENTERO)
                             {
@@ -536,43 +536,43 @@ namespace RENTERO
 
                             // Standard boost cells are one byte each. For example, 100 shows 10.0
                             // with the default factor of 10.
-                            rpm1500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 1) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm2000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 2) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm2500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 3) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm3000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 4) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm3500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 5) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm4000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 6) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm4500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 7) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm5000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 8) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm5500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 9) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm6000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 10) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm6500.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 11) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            rpm7000.Text = Math.Round(Convert.ToDouble((Convert.ToByte(byteIN[(intByteCounter3 + 12) % buffer_size])).ToString(), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
-                            boost_limit_3rd.Text = Math.Round(Convert.ToDouble(Convert.ToByte(byteIN[(intByteCounter3 + 14) % buffer_size]), System.Globalization.CultureInfo.InvariantCulture) / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm1500.Text = Math.Round(byteIN[(id_pos + 1) % buffer_size] / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm2000.Text = Math.Round(byteIN[(id_pos + 2) % buffer_size] / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm2500.Text = Math.Round(byteIN[(id_pos + 3) % buffer_size] / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm3000.Text = Math.Round(byteIN[(id_pos + 4) % buffer_size] / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm3500.Text = Math.Round(byteIN[(id_pos + 5) % buffer_size] / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm4000.Text = Math.Round(byteIN[(id_pos + 6) % buffer_size] / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm4500.Text = Math.Round(byteIN[(id_pos + 7) % buffer_size] / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm5000.Text = Math.Round(byteIN[(id_pos + 8) % buffer_size] / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm5500.Text = Math.Round(byteIN[(id_pos + 9) % buffer_size] / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm6000.Text = Math.Round(byteIN[(id_pos + 10) % buffer_size] / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm6500.Text = Math.Round(byteIN[(id_pos + 11) % buffer_size] / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            rpm7000.Text = Math.Round(byteIN[(id_pos + 12) % buffer_size] / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
+                            boost_limit_3rd.Text = Math.Round(byteIN[(id_pos + 14) % buffer_size] / map_scale, 1).ToString("0.0.##", System.Globalization.CultureInfo.InvariantCulture);
 
-                            fuel2500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 15) % buffer_size])).ToString();
-                            fuel3000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 16) % buffer_size])).ToString();
-                            fuel3500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 17) % buffer_size])).ToString();
-                            fuel4000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 18) % buffer_size])).ToString();
-                            fuel4500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 19) % buffer_size])).ToString();
-                            fuel5000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 20) % buffer_size])).ToString();
-                            fuel5500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 21) % buffer_size])).ToString();
-                            fuel6000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 22) % buffer_size])).ToString();
-                            fuel6500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 23) % buffer_size])).ToString();
-                            six_cyl_timing.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 24) % buffer_size])).ToString();
+                            fuel2500.Text = byteIN[(id_pos + 15) % buffer_size].ToString();
+                            fuel3000.Text = byteIN[(id_pos + 16) % buffer_size].ToString();
+                            fuel3500.Text = byteIN[(id_pos + 17) % buffer_size].ToString();
+                            fuel4000.Text = byteIN[(id_pos + 18) % buffer_size].ToString();
+                            fuel4500.Text = byteIN[(id_pos + 19) % buffer_size].ToString();
+                            fuel5000.Text = byteIN[(id_pos + 20) % buffer_size].ToString();
+                            fuel5500.Text = byteIN[(id_pos + 21) % buffer_size].ToString();
+                            fuel6000.Text = byteIN[(id_pos + 22) % buffer_size].ToString();
+                            fuel6500.Text = byteIN[(id_pos + 23) % buffer_size].ToString();
+                            six_cyl_timing.Text = byteIN[(id_pos + 24) % buffer_size].ToString();
 
-                            cps1500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 25) % buffer_size])).ToString();
-                            cps2000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 26) % buffer_size])).ToString();
-                            cps2500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 27) % buffer_size])).ToString();
-                            cps3000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 28) % buffer_size])).ToString();
-                            cps3500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 29) % buffer_size])).ToString();
-                            cps4000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 30) % buffer_size])).ToString();
-                            cps4500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 31) % buffer_size])).ToString();
-                            cps5000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 32) % buffer_size])).ToString();
-                            cps5500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 33) % buffer_size])).ToString();
-                            cps6000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 34) % buffer_size])).ToString();
-                            cps6500.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 35) % buffer_size])).ToString();
-                            cps7000.Text = (Convert.ToByte(byteIN[(intByteCounter3 + 36) % buffer_size])).ToString();
+                            cps1500.Text = byteIN[(id_pos + 25) % buffer_size].ToString();
+                            cps2000.Text = byteIN[(id_pos + 26) % buffer_size].ToString();
+                            cps2500.Text = byteIN[(id_pos + 27) % buffer_size].ToString();
+                            cps3000.Text = byteIN[(id_pos + 28) % buffer_size].ToString();
+                            cps3500.Text = byteIN[(id_pos + 29) % buffer_size].ToString();
+                            cps4000.Text = byteIN[(id_pos + 30) % buffer_size].ToString();
+                            cps4500.Text = byteIN[(id_pos + 31) % buffer_size].ToString();
+                            cps5000.Text = byteIN[(id_pos + 32) % buffer_size].ToString();
+                            cps5500.Text = byteIN[(id_pos + 33) % buffer_size].ToString();
+                            cps6000.Text = byteIN[(id_pos + 34) % buffer_size].ToString();
+                            cps6500.Text = byteIN[(id_pos + 35) % buffer_size].ToString();
+                            cps7000.Text = byteIN[(id_pos + 36) % buffer_size].ToString();
                         }
 
 
