@@ -105,9 +105,9 @@ namespace RENTERO
                             chartControl1.Series[3].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].pwm * 100));                             // PWM
                             chartControl1.Series[4].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].fuel * 100));                         // FUEL
                             // This and the other channels divided by 10 are stored in tenths. The
-                            // float casts keep the fraction. Example: an iat of 253 is plotted as
+                            // float divisor keeps the fraction. Example: an iat of 253 is plotted as
                             // 25.3.
-                            chartControl1.Series[5].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, (float)inDATA[ctr].iat / (float)10));           // IAT
+                            chartControl1.Series[5].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].iat / 10f));           // IAT
                             chartControl1.Series[6].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].dmeboost));                          // DME Boost
                             chartControl1.Series[7].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].dmetarget));                         // DME Target
                             chartControl1.Series[8].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].clock));                             // Clock
@@ -115,39 +115,39 @@ namespace RENTERO
                             chartControl1.Series[10].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].map));   		                    // Map
                             chartControl1.Series[11].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].fuelp));	                        // Fuel Pressure
                             chartControl1.Series[12].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].ignadv));	                        // Ignition Advance
-                            chartControl1.Series[13].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].avgign * 1));	                    // Avg Ignition
+                            chartControl1.Series[13].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].avgign));	                    // Avg Ignition
                             chartControl1.Series[14].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].afr * 100));	                        // AFR
                             chartControl1.Series[15].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].egt));		                        // EGT
                             chartControl1.Series[16].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].dmebt));		                        // DME BT
                             chartControl1.Series[17].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].meth * 100));	                    // Meth
-                            chartControl1.Series[18].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].oiltemp / (float)10));	            // Oil Temp
+                            chartControl1.Series[18].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].oiltemp / 10f));	            // Oil Temp
                             chartControl1.Series[19].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].gear));	                        // Gear
                             chartControl1.Series[20].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].afr2));	                        // AFR2
                             chartControl1.Series[21].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].ffpid * 100));	                    // FFPID
-                            chartControl1.Series[22].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, (float)inDATA[ctr].cps / (float)1));	        // CPS
+                            chartControl1.Series[22].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, (float)inDATA[ctr].cps));	        // CPS
                             chartControl1.Series[23].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].kr_1));                            // KR 1
                             chartControl1.Series[24].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].kr_2));                            // KR 2
                             chartControl1.Series[25].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].kr_3));                            // KR 3 
                             chartControl1.Series[26].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].kr_4));                            // KR 4 
                             chartControl1.Series[27].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].kr_5));                            // KR 5 
                             chartControl1.Series[28].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].kr_6));                            // KR 6 
-                            chartControl1.Series[29].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].oilf / (float)10));	            // Oil F
-                            chartControl1.Series[30].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].waterf / (float)10));	            // Water F
-                            chartControl1.Series[31].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].transf / (float)10));	            // Trans F
+                            chartControl1.Series[29].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].oilf / 10f));	            // Oil F
+                            chartControl1.Series[30].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].waterf / 10f));	            // Water F
+                            chartControl1.Series[31].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].transf / 10f));	            // Trans F
                             chartControl1.Series[32].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].e85 * 100));	                    // E85
                             chartControl1.Series[33].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].trims2));	                        // Trims2
                             chartControl1.Series[34].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].boost2));	                        // Boost2
-                            chartControl1.Series[35].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].mph / (float)10));	                // MPH
+                            chartControl1.Series[35].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].mph / 10f));	                // MPH
                             chartControl1.Series[36].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].kr_7));	                            // KR7
                             chartControl1.Series[37].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].kr_8));	                            // KR8
-                            chartControl1.Series[38].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, (float)inDATA[ctr].aux1 / (float)10));	        // Aux1
-                            chartControl1.Series[39].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, (float)inDATA[ctr].aux2 / (float)10));	        // Aux2
-                            chartControl1.Series[40].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, (float)inDATA[ctr].aux3 / (float)10));	        // Aux3
-                            chartControl1.Series[41].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, (float)inDATA[ctr].aux4 / (float)10));	        // Aux4
-                            chartControl1.Series[42].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, (float)inDATA[ctr].aux5 / (float)10));	        // Aux5
-                            chartControl1.Series[43].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, (float)inDATA[ctr].aux6 / (float)10));	        // Aux6
-                            chartControl1.Series[44].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, (float)inDATA[ctr].maf1 / (float)10));	        // MAF1
-                            chartControl1.Series[45].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, (float)inDATA[ctr].maf2 / (float)10));	        // MAF2
+                            chartControl1.Series[38].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].aux1 / 10f));	        // Aux1
+                            chartControl1.Series[39].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].aux2 / 10f));	        // Aux2
+                            chartControl1.Series[40].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].aux3 / 10f));	        // Aux3
+                            chartControl1.Series[41].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].aux4 / 10f));	        // Aux4
+                            chartControl1.Series[42].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].aux5 / 10f));	        // Aux5
+                            chartControl1.Series[43].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].aux6 / 10f));	        // Aux6
+                            chartControl1.Series[44].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].maf1 / 10f));	        // MAF1
+                            chartControl1.Series[45].Points.Add(new DevExpress.XtraCharts.SeriesPoint(xaxis_ts, inDATA[ctr].maf2 / 10f));	        // MAF2
 
                             // Once a sample's timestamp comes within 2 of dataRANGE, the whole X
                             // range is stretched to 2 past that sample while the visible window

@@ -37,7 +37,7 @@ namespace RENTERO
 			
 			// Unfilled addresses stay 0xFF. wchksum counts each byte not loaded from the file as
 			// 255, so it only matches what the module sums if gaps are sent as 0xFF.
-			for (int i = 0; i < 65536; i++)
+			for (int i = 0; i < fwbuffer.Length; i++)
 			{
 				fwbuffer[i] = 0xFF;
 			}
@@ -79,7 +79,7 @@ namespace RENTERO
 							for (int j = 0; j < length; j++)
 							{
 								fwbuffer[start + j] = (byte)Convert.ToInt32(s1.Substring(j * 2, 2), 16);
-								checksum += (int)fwbuffer[start + j];
+								checksum += fwbuffer[start + j];
 								if (start > NumStart)
 									NumStart = start;
 								loops++;
@@ -112,7 +112,7 @@ namespace RENTERO
 				}
 				// Index of the last block to send, relative to BootStart. Example: NumStart 8192
 				// on the non-PRO module gives 8192/64 - 16 = 112.
-				BootSize = Convert.ToInt16(NumStart / BytesPer) - BootStart;
+				BootSize = NumStart / BytesPer - BootStart;
 				databyte = read_single_byte("U");
 				// After the erase command, 0 means no reply arrived in time and 0x55 means the
 				// erase was accepted. Any other value aborts before anything is written.

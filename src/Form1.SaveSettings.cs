@@ -177,7 +177,7 @@ namespace RENTERO
                 catch
                 {
                     // After this message nothing is sent, and the status does not report a save.
-                    _ = System.Windows.Forms.MessageBox.Show("Failed Settings Save");
+                    MessageBox.Show("Failed Settings Save");
                     return;
                 }
                 /* special terminating byte, only need 1 not 64 at this end (64 bytes are sent to kernel, 63 bytes are
@@ -262,7 +262,7 @@ namespace RENTERO
                 }
                 catch
                 {
-                    _ = System.Windows.Forms.MessageBox.Show("Failed");
+                    MessageBox.Show("Failed");
                     return;
                 }
                 /* special terminating byte, only need 1 not 50 at this end */

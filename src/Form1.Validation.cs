@@ -417,10 +417,7 @@ namespace RENTERO {
             int high;
             int low;
             if(input > 255) {
-                // input / 256 is already integer division, so Math.Floor does not change the
-                // result.
-                decimal j = (Math.Floor(Convert.ToDecimal(input / 256)));
-                high = Convert.ToInt32(j);
+                high = input / 256;
                 low = (input - (high * 0x100));
             } else {
                 high = 0;
@@ -431,8 +428,7 @@ namespace RENTERO {
             // 255, and the result then no longer fits in two bytes.
             char h = Convert.ToChar(high);
             char l = Convert.ToChar(low);
-            string outp = h.ToString() + l.ToString();
-            return outp;
+            return h.ToString() + l.ToString();
         }
         /// <summary>
         /// Same high/low split as WordToAscii, but returned as raw bytes in big-endian order.
@@ -442,8 +438,7 @@ namespace RENTERO {
             int high;
             int low;
             if (input > 255) {
-                decimal j = (Math.Floor(Convert.ToDecimal(input / 256)));
-                high = Convert.ToInt32(j);
+                high = input / 256;
                 low = (input - (high * 0x100));
             } else {
                 high = 0;
@@ -451,8 +446,7 @@ namespace RENTERO {
             }
             // The byte casts are unchecked. A high above 255 keeps only its low 8 bits, and a
             // negative low wraps around, so -1 becomes 255.
-            byte[] outp = { (byte)high, (byte)low };
-            return outp;
+            return new byte[] { (byte)high, (byte)low };
         }
 
         /// <summary>
