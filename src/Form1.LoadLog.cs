@@ -238,7 +238,7 @@ namespace RENTERO
                     #region JBPARSE
                     // Stops at end of file or after 5000 stored rows. With a 1-based count, any
                     // remaining lines are left unread.
-                    while (!sr.EndOfStream && dataPOS < 5000)
+                    while (!sr.EndOfStream && dataPOS < inDATA.Length)
                     {
                         tempSTR = sr.ReadLine();
                         // Lines of 40 characters or fewer are skipped without using a slot, so

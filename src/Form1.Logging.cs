@@ -351,7 +351,7 @@ namespace RENTERO
                     dataPOS++;
                     // At exactly 5000 stored rows logging is paused and the chart is drawn, which
                     // keeps dataPOS from running past that count through this path.
-                    if (dataPOS.Equals(5000))
+                    if (dataPOS.Equals(inDATA.Length))
                     { this.pauseToolStripMenuItem_Click(null, null); }
                 }
                 // This runs on every call that parses cleanly, recorded or not, so the change test

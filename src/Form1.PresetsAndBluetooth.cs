@@ -19,7 +19,7 @@ namespace RENTERO
     /// </summary>
     private string search_code(string lc_code)
     {
-      for (int index = 0; index < 5000; ++index)
+      for (int index = 0; index < this.code_array.Length; ++index)
       {
         if (this.code_array[index].StartsWith(lc_code))
           return this.code_array[index];

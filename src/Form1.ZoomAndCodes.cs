@@ -35,7 +35,7 @@ namespace RENTERO
         private void fill_code_array(int spacing)
         {
             int count = 0;
-            for (int i = 0; i < 5000; i++)
+            for (int i = 0; i < code_array.Length; i++)
             {
                 code_array[i] = "";
             }
@@ -43,7 +43,7 @@ namespace RENTERO
             {
                 foreach (string line in File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "codes.txt")))
                 {
-                    if (line.IndexOf(" ").Equals(spacing) && count < 5000)
+                    if (line.IndexOf(" ").Equals(spacing) && count < code_array.Length)
                     {
                         code_array[count++] = line;
                     }
@@ -64,7 +64,7 @@ namespace RENTERO
         {
             LogPoint[] all_rows = inDATA;
             int all_count = dataPOS;
-            LogPoint[] wot_rows = new LogPoint[5000];
+            LogPoint[] wot_rows = new LogPoint[all_rows.Length];
             int wot_count = 0;
             int rows_left = 0;
             for (int i = startPOS; i < all_count; i++)

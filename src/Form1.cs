@@ -583,7 +583,7 @@ namespace RENTERO
                 // initialize and config background task for 25 msec sample rate to enable logging of obd signals
                 this.t1.Enabled = false;
                 // 25 ms matches msDELAY2, giving the 40 Hz sample loop.
-                this.t1.Interval = 25;
+                this.t1.Interval = msDELAY2;
                 this.t1.Elapsed += new System.Timers.ElapsedEventHandler(this.timer1_Tick);
                 // SynchronizingObject marshals each Elapsed call onto the form's UI thread, so the
                 // tick handlers can touch controls directly. It also means a slow handler delays
