@@ -18,7 +18,6 @@ using Microsoft.Win32;
 using System.Net.Sockets;
 using System.Drawing.Design;
 using System.Xml.Serialization;
-using System.Linq;
 
 namespace RENTERO
 {
