@@ -277,16 +277,7 @@ namespace RENTERO
 				{
 					pauseToolStripMenuItem_Click(null, null);   //pause the session
 				}
-				int fuel = 0;
-
 				SaveFileDialog saveFileD1;
-				for (int i = 0; i < dataPOS; i++)
-				{
-					if (inDATA[i].tps > 90)
-					{
-						fuel++;
-					}
-				}
 				saveFileD1 = new SaveFileDialog();
 				saveFileD1.Title = "CSV Log Export";
 				saveFileD1.Filter = "CSV files (*.csv)|*.csv|All files (*.*)|*.*";
@@ -307,18 +298,18 @@ namespace RENTERO
 					// The empty column lines up with the ",," in the value line.
 					streamWriter1.WriteLine("Firmware,Interface,RENTERO_MAC_Address,TMAP_V,Learned_Ign,DWP,MethTriggerMode,FF,MethSafeMode,MethAdd,MethScale,MethPSI,VIN,E85_Setup,VFF_Offset,,fuel_30,fuel_35,fuel_40,fuel_45,fuel_50,fuel_55,fuel_60,fuel_65,fuel_70,map6_15,map6_20,map6_25,map6_30,map6_35,map6_40,map6_45,map6_50,map6_55,map6_60,map6_65,map6_70");
 
-                    // The Text.ToString(CultureInfo) calls return the text unchanged. Values are
-                    // written exactly as typed, so a comma inside a field would shift the columns.
-                    data = JB4firmware.Text + "," + JB4interface.Text + "," + JB4address.Text.ToString(CultureInfo.InvariantCulture) + "," + ambientv.Text.ToString(CultureInfo.InvariantCulture) + "," + avgigndrop.Text.ToString(CultureInfo.InvariantCulture) + "," + m1lagfix.Text.ToString(CultureInfo.InvariantCulture) + "," + meth_trigger.Text.ToString(CultureInfo.InvariantCulture) + "," + feed_forward.Text.ToString(CultureInfo.InvariantCulture) + "," + meth_safety.Text.ToString(CultureInfo.InvariantCulture) + "," + m1methhard.Text.ToString(CultureInfo.InvariantCulture) + "," + methrange.Text.ToString(CultureInfo.InvariantCulture) + "," + n1minpsi.Text.ToString(CultureInfo.InvariantCulture);
-                    data += "," + vin.Text.ToString() + "," + convert_to_bits(eba[0].ToString()) + "," + virtual_ff_offset.Text + ",," + fuel2500.Text.ToString(CultureInfo.InvariantCulture) + "," + fuel3000.Text.ToString(CultureInfo.InvariantCulture) + "," + fuel3500.Text.ToString(CultureInfo.InvariantCulture) + "," + fuel4000.Text.ToString(CultureInfo.InvariantCulture) + "," + fuel4500.Text.ToString(CultureInfo.InvariantCulture) + "," + fuel5000.Text.ToString(CultureInfo.InvariantCulture) + "," + fuel5500.Text.ToString(CultureInfo.InvariantCulture) + "," + fuel6000.Text.ToString(CultureInfo.InvariantCulture) + "," + fuel6500.Text.ToString(CultureInfo.InvariantCulture);
-                    data += "," + rpm1500.Text.ToString(CultureInfo.InvariantCulture) + "," + rpm2000.Text.ToString(CultureInfo.InvariantCulture) + "," + rpm2500.Text.ToString(CultureInfo.InvariantCulture) + "," + rpm3000.Text.ToString(CultureInfo.InvariantCulture) + "," + rpm3500.Text.ToString(CultureInfo.InvariantCulture) + "," + rpm4000.Text.ToString(CultureInfo.InvariantCulture) + "," + rpm4500.Text.ToString(CultureInfo.InvariantCulture) + "," + rpm5000.Text.ToString(CultureInfo.InvariantCulture) + "," + rpm5500.Text.ToString(CultureInfo.InvariantCulture) + "," + rpm6000.Text.ToString(CultureInfo.InvariantCulture) + "," + rpm6500.Text.ToString(CultureInfo.InvariantCulture) + "," + rpm7000.Text.ToString(CultureInfo.InvariantCulture);
+                    // Values are written exactly as typed, so a comma inside a field would shift the
+                    // columns.
+                    data = JB4firmware.Text + "," + JB4interface.Text + "," + JB4address.Text + "," + ambientv.Text + "," + avgigndrop.Text + "," + m1lagfix.Text + "," + meth_trigger.Text + "," + feed_forward.Text + "," + meth_safety.Text + "," + m1methhard.Text + "," + methrange.Text + "," + n1minpsi.Text;
+                    data += "," + vin.Text + "," + convert_to_bits(eba[0].ToString()) + "," + virtual_ff_offset.Text + ",," + fuel2500.Text + "," + fuel3000.Text + "," + fuel3500.Text + "," + fuel4000.Text + "," + fuel4500.Text + "," + fuel5000.Text + "," + fuel5500.Text + "," + fuel6000.Text + "," + fuel6500.Text;
+                    data += "," + rpm1500.Text + "," + rpm2000.Text + "," + rpm2500.Text + "," + rpm3000.Text + "," + rpm3500.Text + "," + rpm4000.Text + "," + rpm4500.Text + "," + rpm5000.Text + "," + rpm5500.Text + "," + rpm6000.Text + "," + rpm6500.Text + "," + rpm7000.Text;
                     streamWriter1.WriteLine(data);
 
                     streamWriter1.WriteLine("BoostSafety,PID Gain,AutoShiftRed,Fuel_OL,FUA,1st_limiter,2nd_limiter,3rd_limiter,Options,N20_TMAP,6CylMode,LastSafety,,duty_15,duty_20,duty_25,duty_30,duty_35,duty_40,duty_45,duty_50,duty_55,duty_60,duty_65,duty_70,,et_enabled,et_n1minrpm,et_n1maxrpm,et_n1ramprate,et_n1mingear,et_n1minadv,et_n1minafr");
 
-                    data = m1boostlimit.Text.ToString(CultureInfo.InvariantCulture) + "," + m1pidgain.Text.ToString(CultureInfo.InvariantCulture) + "," + m1throttle.Text.ToString(CultureInfo.InvariantCulture) + "," + open_loop.Text.ToString(CultureInfo.InvariantCulture) + "," + future_use_a.Text.ToString(CultureInfo.InvariantCulture) + "," + boost_limit_1st.Text.ToString(CultureInfo.InvariantCulture) + "," + boost_limit_2nd.Text.ToString(CultureInfo.InvariantCulture) + "," + boost_limit_3rd.Text.ToString(CultureInfo.InvariantCulture) + "," + convert_to_bits(fud[0].ToString()) + "," + tmap_sensor.Text.ToString(CultureInfo.InvariantCulture) + "," + six_cyl_timing.Text.ToString(CultureInfo.InvariantCulture) + "," + last_safety.Text.ToString(CultureInfo.InvariantCulture);
-                    data += ",," + cps1500.Text.ToString(CultureInfo.InvariantCulture) + "," + cps2000.Text.ToString(CultureInfo.InvariantCulture) + "," + cps2500.Text.ToString(CultureInfo.InvariantCulture) + "," + cps3000.Text.ToString(CultureInfo.InvariantCulture) + "," + cps3500.Text.ToString(CultureInfo.InvariantCulture) + "," + cps4000.Text.ToString(CultureInfo.InvariantCulture) + "," + cps4500.Text.ToString(CultureInfo.InvariantCulture) + "," + cps5000.Text.ToString(CultureInfo.InvariantCulture) + "," + cps5500.Text.ToString(CultureInfo.InvariantCulture) + "," + cps6000.Text.ToString(CultureInfo.InvariantCulture) + "," + cps6500.Text.ToString(CultureInfo.InvariantCulture) + "," + cps7000.Text.ToString(CultureInfo.InvariantCulture);
-                    data += ",," + n1enabled.Text.ToString(CultureInfo.InvariantCulture) + "," + n1minrpm.Text.ToString(CultureInfo.InvariantCulture) + "," + n1maxrpm.Text.ToString(CultureInfo.InvariantCulture) + "," + n1ramprate.Text.ToString(CultureInfo.InvariantCulture) + "," + n1mingear.Text.ToString(CultureInfo.InvariantCulture) + "," + n1minadvance.Text.ToString(CultureInfo.InvariantCulture) + "," + n1minafr.Text.ToString(CultureInfo.InvariantCulture);
+                    data = m1boostlimit.Text + "," + m1pidgain.Text + "," + m1throttle.Text + "," + open_loop.Text + "," + future_use_a.Text + "," + boost_limit_1st.Text + "," + boost_limit_2nd.Text + "," + boost_limit_3rd.Text + "," + convert_to_bits(fud[0].ToString()) + "," + tmap_sensor.Text + "," + six_cyl_timing.Text + "," + last_safety.Text;
+                    data += ",," + cps1500.Text + "," + cps2000.Text + "," + cps2500.Text + "," + cps3000.Text + "," + cps3500.Text + "," + cps4000.Text + "," + cps4500.Text + "," + cps5000.Text + "," + cps5500.Text + "," + cps6000.Text + "," + cps6500.Text + "," + cps7000.Text;
+                    data += ",," + n1enabled.Text + "," + n1minrpm.Text + "," + n1maxrpm.Text + "," + n1ramprate.Text + "," + n1mingear.Text + "," + n1minadvance.Text + "," + n1minafr.Text;
                     streamWriter1.WriteLine(data);
 					// The sample header has 47 columns and must match the field order of the loop
 					// below one for one. For example, "trims" is filled from egt and "ff" from
