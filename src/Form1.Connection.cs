@@ -36,7 +36,7 @@ namespace RENTERO
                 // indefinitely.
                 Port1.ReadTimeout = 5000;
                 Port1.WriteTimeout = 5000;
-                status_update("Opening port " + Port1.PortName.ToString());
+                status_update("Opening port " + Port1.PortName);
                 Port1.Open();
 
                 if (Port1.IsOpen)

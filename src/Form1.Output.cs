@@ -132,9 +132,8 @@ namespace RENTERO
 				// byte are excluded.
 				for (int i = 1; i < 25; i++)
 					data_total += curBytes[i];
-				// Since data_total is already a byte, the modulo leaves the value unchanged. The
-				// checksum is the low 8 bits of the sum.
-				curBytes[25] = (byte)(data_total % 256);
+				// The checksum is the low 8 bits of the sum, which the byte data_total already holds.
+				curBytes[25] = data_total;
 			}
 			catch
             {
